@@ -117,9 +117,9 @@ namespace nortalix.webpage
 
             
             // Retrieve connection information from the web.config
-            if (ConfigurationManager.AppSettings["dbConn"] != null)
+            if (ConfigurationManager.AppSettings["ODBCConn"] != null)
             {
-                    myConnection.ConnectionString = ConfigurationManager.AppSettings["dbConn"].ToString(); 
+                    myConnection.ConnectionString = ConfigurationManager.AppSettings["ODBCConn"].ToString(); 
             }
             else { return k; }
             // Configure and open the connection

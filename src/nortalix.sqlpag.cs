@@ -506,7 +506,7 @@ namespace nortalix.webpage
 					}
 					else
 					{
-						if (curPage >= pageCount - 7) beginP = pageCount - 7;
+						if (curPage >= pageCount - 6) beginP = pageCount - 6;
 						else beginP = curPage;
 						for (cID = beginP; cID < (beginP + 7); cID++)
 						{
@@ -523,7 +523,7 @@ namespace nortalix.webpage
 					str += "<table width='100%' class='footCss'><tr><td width='30%'>共有" + recCount.ToString() + "条 每页" + pageSize.ToString() + "条　当前页：" + curPage.ToString() + "/" + pageCount.ToString() + "</td><td align='right'>";
 					str += "<a href=\"?page=1&" + sWhere + "\">《</a>&nbsp;";
 					str += "<a href=\"?page=" + (curPage - 1).ToString() + "&" + sWhere + "\">＜</a>&nbsp;";
-					int tID = (curPage / 10) * 10;
+					int tID = ((curPage - 1) / 10) * 10;
 					for (int rmi = 1; rmi <= 10; rmi++)
 					{
 						if (tID + rmi > pageCount) break;
