@@ -47,11 +47,21 @@ class Program
 				{
 					MemoryStream o = new MemoryStream();
 					BinaryWriter w = new BinaryWriter(o);
-					if (type == 0x12) w.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 2 });
-					else if (type == 0x10) Login(w);
-					else if (type == 0x01) Run(db, Encoding.Unicode.GetString(msg, BitConverter.ToInt32(msg, 0), msg.Length - BitConverter.ToInt32(msg, 0)), new List<KeyValuePair<string, object>>(), w);
-					else if (type == 0x03) Rpc(db, msg, w);
-					else if (type == 0x06) Done(w, 0x20, 0, 0);
+					try
+					{
+						// PRELOGIN: VERSION 15.0.2000 and ENCRYPTION 2 (not supported), so no TLS
+						if (type == 0x12) w.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 15, 0, 0x07, 0xD0, 0, 0, 2 });
+						else if (type == 0x10) Login(w);
+						else if (type == 0x01) Run(db, Encoding.Unicode.GetString(msg, BitConverter.ToInt32(msg, 0), msg.Length - BitConverter.ToInt32(msg, 0)), new List<KeyValuePair<string, object>>(), w);
+						else if (type == 0x03) Rpc(db, msg, w);
+						else if (type == 0x06) Done(w, 0x20, 0, 0);
+					}
+					catch (Exception e)
+					{
+						// A failing statement answers as SQL Server does: ERROR, then DONE with the error bit.
+						o.SetLength(0);
+						Error(w, e.Message);
+					}
 					Send(net, o.ToArray());
 				}
 			}
@@ -140,7 +150,7 @@ class Program
 		}
 		else
 		{
-			Error(w, "Could not find stored procedure '" + proc + "'.");
+			throw new InvalidOperationException("Could not find stored procedure '" + proc + "'.");
 		}
 	}
 
@@ -176,22 +186,15 @@ class Program
 
 	static void Run(SqliteConnection db, string sql, List<KeyValuePair<string, object>> pars, BinaryWriter w)
 	{
-		try
+		using (SqliteCommand cmd = db.CreateCommand())
 		{
-			using (SqliteCommand cmd = db.CreateCommand())
+			cmd.CommandText = sql;
+			foreach (KeyValuePair<string, object> kv in pars) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
+			using (SqliteDataReader r = cmd.ExecuteReader())
 			{
-				cmd.CommandText = sql;
-				foreach (KeyValuePair<string, object> kv in pars) cmd.Parameters.AddWithValue(kv.Key, kv.Value ?? DBNull.Value);
-				using (SqliteDataReader r = cmd.ExecuteReader())
-				{
-					do { if (r.FieldCount > 0) Rows(r, w); } while (r.NextResult());
-					Done(w, r.RecordsAffected >= 0 ? 0x10 : 0, 0xC3, Math.Max(r.RecordsAffected, 0));
-				}
+				do { if (r.FieldCount > 0) Rows(r, w); } while (r.NextResult());
+				Done(w, r.RecordsAffected >= 0 ? 0x10 : 0, 0xC3, Math.Max(r.RecordsAffected, 0));
 			}
-		}
-		catch (SqliteException e)
-		{
-			Error(w, e.Message);
 		}
 	}
 
