@@ -83,26 +83,27 @@ public class WebTests
 
 	static int Saved() { return Directory.GetFiles(site + "/up", "*", SearchOption.AllDirectories).Length; }
 
+	// The upload is saved at the URI returned; a script upload gives null and saves nothing.
+	static void SavesAndRefusesScripts(string job, string uriPattern, string scriptName)
+	{
+		string uri = host.Run(job, "a.txt", text, null, null)[0];
+		Assert.Matches(uriPattern, uri);
+		Assert.Equal("hello", File.ReadAllText(site + uri));
+		int saved = Saved();
+		Assert.Null(host.Run(job, scriptName, text, null, null)[0]);
+		Assert.Equal(saved, Saved());
+	}
+
 	[Fact]
 	public void SavePostFile_SavesUnderARandomNameAndRefusesScripts()
 	{
-		string uri = host.Run("SavePostFile", "a.txt", text, null, null)[0];
-		Assert.Matches("^/up/F[0-9]{20}\\.txt$", uri);
-		Assert.Equal("hello", File.ReadAllText(site + uri));
-		int saved = Saved();
-		Assert.Null(host.Run("SavePostFile", "x.aspx", text, null, null)[0]);
-		Assert.Equal(saved, Saved());
+		SavesAndRefusesScripts("SavePostFile", "^/up/F[0-9]{20}\\.txt$", "x.aspx");
 	}
 
 	[Fact]
 	public void SavePostFileMon_SavesIntoTheMonthFolder()
 	{
-		string uri = host.Run("SavePostFileMon", "a.txt", text, null, null)[0];
-		Assert.Matches("^/up/" + DateTime.Now.ToString("yyyyMM") + "/F[0-9]{20}\\.txt$", uri);
-		Assert.Equal("hello", File.ReadAllText(site + uri));
-		int saved = Saved();
-		Assert.Null(host.Run("SavePostFileMon", "x.ASPX", text, null, null)[0]);
-		Assert.Equal(saved, Saved());
+		SavesAndRefusesScripts("SavePostFileMon", "^/up/" + DateTime.Now.ToString("yyyyMM") + "/F[0-9]{20}\\.txt$", "x.ASPX");
 	}
 
 	[Fact]
