@@ -118,7 +118,7 @@ class Program
 	{
 		int p = BitConverter.ToInt32(m, 0);
 		int nameLen = BitConverter.ToUInt16(m, p); p += 2;
-		string proc = "";
+		string proc;
 		if (nameLen == 0xFFFF) { proc = "#" + BitConverter.ToUInt16(m, p); p += 2; }
 		else { proc = Encoding.Unicode.GetString(m, p, 2 * nameLen); p += 2 * nameLen; }
 		p += 2;
