@@ -18,10 +18,12 @@ namespace nortalix.webpage
     public class ODBCpag
     {
         /// <summary>
-        /// Shared by all callers and never reset on success, so a stale code from an earlier
-        /// failure can remain: -5 read, -6 select, -7 update.
+        /// Kept per thread and never reset on success, so a stale code from an earlier
+        /// failure on the thread can remain: -5 read, -6 select, -7 update.
         /// </summary>
+        [ThreadStatic]
         public static int errNo;
+        [ThreadStatic]
         public static string errMessage;
 
         public static object ExecuteRead(string strSQL)

@@ -16,12 +16,14 @@ namespace nortalix.webpage
             string myconnectstr ="Provider=Microsoft.Jet.OLEDB.4.0;Data Source=D:\\tian.mdb";
             string strrec = "select count(*) from stuinfo";
 
-            OleDbConnection conn = new OleDbConnection(myconnectstr);
-            conn.Open();
-            OleDbCommand cmd = new OleDbCommand(strrec, conn);
-            // COUNT(*) yields one value, zero for an empty table, which ExecuteScalar reads.
-            int count = Convert.ToInt32(cmd.ExecuteScalar());
-            return count;
+            using (OleDbConnection conn = new OleDbConnection(myconnectstr))
+            {
+                conn.Open();
+                OleDbCommand cmd = new OleDbCommand(strrec, conn);
+                // COUNT(*) yields one value, zero for an empty table, which ExecuteScalar reads.
+                int count = Convert.ToInt32(cmd.ExecuteScalar());
+                return count;
+            }
         }
     }
 

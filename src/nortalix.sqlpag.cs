@@ -16,6 +16,7 @@ namespace nortalix.webpage
 	public class sqlpag
 	{
 		public static int errorno;
+		[ThreadStatic]
 		public static string errormsg;
 		public sqlpag()
 		{ }
@@ -60,7 +61,7 @@ namespace nortalix.webpage
 			DES.Mode = CipherMode.ECB;
 			DES.Padding = PaddingMode.PKCS7;
 			ICryptoTransform DESEncrypt = DES.CreateEncryptor();
-			byte[] Buffer = Encoding.ASCII.GetBytes(a_strString);
+			byte[] Buffer = Encoding.UTF8.GetBytes(a_strString);
 			return Convert.ToBase64String(DESEncrypt.TransformFinalBlock(Buffer, 0, Buffer.Length));
 		}
 		/// <summary>
@@ -79,7 +80,7 @@ namespace nortalix.webpage
 			try
 			{
 				byte[] Buffer = Convert.FromBase64String(a_strString);
-				result = Encoding.ASCII.GetString(DESDecrypt.TransformFinalBlock(Buffer, 0, Buffer.Length));
+				result = Encoding.UTF8.GetString(DESDecrypt.TransformFinalBlock(Buffer, 0, Buffer.Length));
 			}
 			catch(Exception e)
 			{
@@ -123,11 +124,11 @@ namespace nortalix.webpage
 			if (DBNull.Value.Equals(srcContent) || srcContent == null) return "";
 			string dStr = srcContent.ToString();
 
-			Regex _r1 = new Regex("<script[\\s\\S]+</script *>", RegexOptions.IgnoreCase);
-			Regex _r2 = new Regex(" href *= *[\\s\\S]*script *:", RegexOptions.IgnoreCase);
-			Regex _r3 = new Regex(" no[\\s\\S]*=", RegexOptions.IgnoreCase);
-			Regex _r4 = new Regex("<iframe[\\s\\S]+</iframe *>", RegexOptions.IgnoreCase);
-			Regex _r5 = new Regex("<frameset[\\s\\S]+</frameset *>", RegexOptions.IgnoreCase);
+			Regex _r1 = new Regex("<script[\\s\\S]+?</script *>", RegexOptions.IgnoreCase);
+			Regex _r2 = new Regex(" href *= *[^>]*script *:", RegexOptions.IgnoreCase);
+			Regex _r3 = new Regex(" no\\w*=", RegexOptions.IgnoreCase);
+			Regex _r4 = new Regex("<iframe[\\s\\S]+?</iframe *>", RegexOptions.IgnoreCase);
+			Regex _r5 = new Regex("<frameset[\\s\\S]+?</frameset *>", RegexOptions.IgnoreCase);
 			Regex _r6 = new Regex("\\<img[^\\>]+\\>", RegexOptions.IgnoreCase);
 			Regex _r7 = new Regex("</p>", RegexOptions.IgnoreCase);
 			Regex _r8 = new Regex("<p>", RegexOptions.IgnoreCase);
@@ -268,13 +269,13 @@ namespace nortalix.webpage
 			long lngRamTick1;
 			DateTime dt = DateTime.Now;
 			lngRamTick1 = DateTime.Now.Ticks;
-			Random objRamNum = new Random((int)(lngRamTick1 & 0xffffffffL) | (int)(lngRamTick1 >> 32));
+			Random objRamNum = new Random(((int)(lngRamTick1 & 0xffffffffL) | (int)(lngRamTick1 >> 32)) ^ Guid.NewGuid().GetHashCode());
 			string RndNum = dt.ToString("yyyyMMddHHmmss") + objRamNum.Next(100000, 999999).ToString();
 			return FString + RndNum + LString;
 		}
 		private static bool IsScriptExt(string ExtFile)
 		{
-			string FEnds = ".asp|.aspx|.asa|.asax|.ascx|.asmx|.ashx|.axd|.config|.cshtml|.vbhtml|.svc|.cer|.cdx|.rem|.soap|.shtml|.shtm|.stm";
+			string FEnds = ".asp|.aspx|.asa|.asax|.ascx|.asmx|.ashx|.axd|.config|.cshtml|.vbhtml|.svc|.cer|.cdx|.rem|.soap|.shtml|.shtm|.stm|.htm|.html|.xhtml|.xht|.svg|.svgz|.xml|.xsl|.xslt";
 			string e = (ExtFile == null) ? "" : ExtFile.TrimEnd('.', ' ');
 			foreach (string s in FEnds.Split('|'))
 			{
@@ -311,6 +312,7 @@ namespace nortalix.webpage
 				System.Drawing.Image timg = simg.GetThumbnailImage(iWidth, tHeight, null, System.IntPtr.Zero);
 				simg.Dispose();
 				timg.Save(FPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+				timg.Dispose();
 			}
 
 			return FURI;
@@ -508,13 +510,13 @@ namespace nortalix.webpage
 					{
 						if (curPage >= pageCount - 6) beginP = pageCount - 6;
 						else beginP = curPage;
+						str += "<a href='?page=1&" + sWhere + "'>1</a>...";
 						for (cID = beginP; cID < (beginP + 7); cID++)
 						{
 							if (cID > pageCount) break;
 							if (cID == curPage) str += "<span class=current>" + cID.ToString() + "</span>";
 							else str += "<a href='?page=" + cID.ToString() + "&" + sWhere + "'>" + cID.ToString() + "</a>";
 						}
-						str += "<a href='?page=1'>1</a>...";
 					}
 					str += "<a href='?page=" + pNext.ToString() + "&" + sWhere + "'>&gt;</a>";
 					str += "</div>";
@@ -605,7 +607,7 @@ namespace nortalix.webpage
 				mRea = mCmd.ExecuteReader();
 				while (mRea.Read())
 				{
-					s.Add(mRea[valID].ToString(), mRea[txtID].ToString());
+					s[mRea[valID].ToString()] = mRea[txtID].ToString();
 				}
 				mRea.Close();
 			}

@@ -23,6 +23,7 @@ public class HelperTests
 		string secret = sqlpag.Encrypt3DES("user=7;pass=abc", key);
 		Assert.NotEqual("user=7;pass=abc", secret);
 		Assert.Equal("user=7;pass=abc", sqlpag.Decrypt3DES(secret, key));
+		Assert.Equal("用户=张三", sqlpag.Decrypt3DES(sqlpag.Encrypt3DES("用户=张三", key), key));
 		sqlpag.errormsg = null;
 		Assert.Equal("", sqlpag.Decrypt3DES("not base64!", key));
 		Assert.NotNull(sqlpag.errormsg);
@@ -37,6 +38,7 @@ public class HelperTests
 		Assert.Equal("", sqlpag.TrunString(DBNull.Value, 3));
 		Assert.Equal("", sqlpag.TrunString(DBNull.Value, 3, ".."));
 		Assert.Equal("ab正文c", sqlpag.htmlTrun("<p>a b</p><script>alert(1)</script><iframe src=x>in</iframe><img src=\"y.png\"><b>正文</b>c"));
+		Assert.Equal("a文章bc", sqlpag.htmlTrun("<script>x()</script>a<a href=\"/n\">文章</a>b<a href=\"javascript:go()\">c</a><script>y()</script>"));
 		Assert.Equal("", sqlpag.htmlTrun(DBNull.Value));
 	}
 
@@ -77,6 +79,9 @@ public class HelperTests
 		DateTime time = DateTime.ParseExact(code.Substring(1, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 		Assert.InRange(time, DateTime.Now.AddMinutes(-1), DateTime.Now);
 		Assert.InRange(int.Parse(code.Substring(15, 6)), 100000, 999999);
+		// Two uploads saved one after the other get two names.
+		for (int i = 0; i < 1000; i++)
+			Assert.NotEqual(sqlpag.GetRamCode("F", ".png"), sqlpag.GetRamCode("F", ".png"));
 	}
 
 	[Fact]
@@ -131,9 +136,9 @@ public class HelperTests
 		Assert.Contains("<span class=current>2</span>", early);
 		Assert.Contains("<a href='?page=7&k=1'>7</a>...<a href='?page=10&k=1'>10</a>", early);
 		string last = sqlpag.PageFoot(100, 10, 10, "k=1", 3);
-		Assert.Contains("<a href='?page=4&k=1'>4</a>", last);
+		Assert.Contains("&lt;</a><a href='?page=1&k=1'>1</a>...<a href='?page=4&k=1'>4</a>", last);
 		Assert.DoesNotContain("<a href='?page=3&k=1'>3</a>", last);
-		Assert.Contains("<span class=current>10</span><a href='?page=1'>1</a>...", last);
+		Assert.Contains("<span class=current>10</span><a href='?page=10&k=1'>&gt;</a>", last);
 
 		string group = sqlpag.PageFoot(110, 10, 10, "k=1", 0);
 		Assert.Contains("当前页：10/11", group);

@@ -84,20 +84,21 @@ public class WebTests
 	static int Saved() { return Directory.GetFiles(site + "/up", "*", SearchOption.AllDirectories).Length; }
 
 	// The upload is saved at the URI returned; a script upload gives null and saves nothing.
-	static void SavesAndRefusesScripts(string job, string uriPattern, string scriptName)
+	static void SavesAndRefusesScripts(string job, string uriPattern, params string[] scriptNames)
 	{
 		string uri = host.Run(job, "a.txt", text, null, null)[0];
 		Assert.Matches(uriPattern, uri);
 		Assert.Equal("hello", File.ReadAllText(site + uri));
 		int saved = Saved();
-		Assert.Null(host.Run(job, scriptName, text, null, null)[0]);
+		foreach (string scriptName in scriptNames)
+			Assert.Null(host.Run(job, scriptName, text, null, null)[0]);
 		Assert.Equal(saved, Saved());
 	}
 
 	[Fact]
 	public void SavePostFile_SavesUnderARandomNameAndRefusesScripts()
 	{
-		SavesAndRefusesScripts("SavePostFile", "^/up/F[0-9]{20}\\.txt$", "x.aspx");
+		SavesAndRefusesScripts("SavePostFile", "^/up/F[0-9]{20}\\.txt$", "x.aspx", "x.html");
 	}
 
 	[Fact]
