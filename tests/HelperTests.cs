@@ -3,7 +3,7 @@ using System.Globalization;
 using nortalix.webpage;
 using Xunit;
 
-// sqlpag.errormsg and ODBCpag.errNo are shared statics: the tests run one at a time.
+// The tests share one SQL Server stand-in database and one ODBC file: they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class HelperTests
