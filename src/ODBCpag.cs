@@ -79,7 +79,7 @@ namespace nortalix.webpage
             // total row count, which includes rows already in it before this fill.
             int k = -1;
             OdbcConnection myConnection = new OdbcConnection();
-            OdbcDataAdapter myCommand = new OdbcDataAdapter();
+            OdbcDataAdapter myAdapter = new OdbcDataAdapter();
             
             // Retrieve connection information from the web.config
             if (ConfigurationManager.AppSettings["ODBCConn"] != null)
@@ -90,12 +90,12 @@ namespace nortalix.webpage
             
             // Fill opens a closed connection itself; opening it here first means Fill leaves it
             // open, and finally closes it.
-            myCommand.SelectCommand = new OdbcCommand(strSQL, myConnection);
+            myAdapter.SelectCommand = new OdbcCommand(strSQL, myConnection);
 
             try
             {
                 myConnection.Open();
-                myCommand.Fill(recSet, tName);
+                myAdapter.Fill(recSet, tName);
                 k = recSet.Tables[tName].Rows.Count;
             }
             catch (Exception e)
