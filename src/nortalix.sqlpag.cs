@@ -875,16 +875,16 @@ namespace nortalix.webpage
 		}
 		public static string test(string inVal)
 		{
-			string tt = "";
-			int ttt = 0;
-			System.Text.ASCIIEncoding matr = new ASCIIEncoding();
+			string codes = "";
+			int code = 0;
+			System.Text.ASCIIEncoding ascii = new ASCIIEncoding();
 			for (int i = inVal.Length - 1; i >= 0; i--)
 			{
-				ttt = matr.GetBytes(inVal.Substring(i, 1))[0];
-				tt += ttt.ToString();
-				if (i != 0) tt += "a";
+				code = ascii.GetBytes(inVal.Substring(i, 1))[0];
+				codes += code.ToString();
+				if (i != 0) codes += "a";
 			}
-			return tt;
+			return codes;
 		}
 	}
 }
