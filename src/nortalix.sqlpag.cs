@@ -526,11 +526,11 @@ namespace nortalix.webpage
 					str += "<a href=\"?page=1&" + sWhere + "\">《</a>&nbsp;";
 					str += "<a href=\"?page=" + (curPage - 1).ToString() + "&" + sWhere + "\">＜</a>&nbsp;";
 					int tID = ((curPage - 1) / 10) * 10;
-					for (int rmi = 1; rmi <= 10; rmi++)
+					for (int i = 1; i <= 10; i++)
 					{
-						if (tID + rmi > pageCount) break;
-						if (curPage == tID + rmi) str += (tID + rmi) + "&nbsp;";
-						else str += "<a href=\"?page=" + (tID + rmi) + "&" + sWhere + "\">" + (tID + rmi) + "</a>&nbsp;";
+						if (tID + i > pageCount) break;
+						if (curPage == tID + i) str += (tID + i) + "&nbsp;";
+						else str += "<a href=\"?page=" + (tID + i) + "&" + sWhere + "\">" + (tID + i) + "</a>&nbsp;";
 					}
 					str += "<a href=\"?page=" + (curPage + 1).ToString() + "&" + sWhere + "\">＞</a>&nbsp;";
 					str += "<a href=\"?page=" + pageCount.ToString() + "&" + sWhere + "\">》</a>&nbsp;";
