@@ -393,13 +393,11 @@ namespace nortalix.webpage
 		}
 		public static bool setCookie(string fName, string fSub, string fVal)
 		{
-			bool b = false;
 			HttpCookie Hc = new HttpCookie(fName);
 			Hc.Value = fVal;
 			Hc[fSub] = fVal;
 			HttpContext.Current.Response.Cookies.Add(Hc);
-			b = true;
-			return b;
+			return true;
 		}
 		public static int Pag(ref DataSet recSet, string tblName, string strGetFields, string fldName, int PageSize, int PageIndex, bool OrderType, string strWhere)
 		{
